@@ -31,7 +31,8 @@ namespace KNmPrgcoBD
 
         /// <summary>
         /// Converts server results and failures for the COM caller. A dropped link or timeout
-        /// triggers one reconnect and sign-in, then the call is repeated once.
+        /// triggers one reconnect and sign-in. After a dropped link the call is repeated once; after
+        /// a timeout it is not, since the server may already have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -75,16 +76,7 @@ namespace KNmPrgcoBD
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (obj == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return obj;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -551,9 +543,10 @@ namespace KNmPrgcoBD
             }
             catch (CommunicationException ex)
             {
-                // SQL execution reconnects and repeats once on either a dropped link or a timeout.
-                // The input is cast again because the variables from the try block are not in
-                // scope here.
+                // SQL execution reconnects on either a dropped link or a timeout, and repeats once
+                // only after a dropped link, since after a timeout the server may already have run
+                // the statement. The input is cast again because the variables from the try block
+                // are not in scope here.
                 InicializaServer();
                 object[] vDATOSIN = (object[])pDataIN;
 
@@ -565,12 +558,7 @@ namespace KNmPrgcoBD
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] vDATOSIN = (object[])pDataIN;
-
-                object[] vDATOSOUT;
-                int vRetorno = com.EjecutarSQL(vDATOSIN, out vDATOSOUT, out pStError);
-                pDataOUT = vDATOSOUT;
-                return vRetorno;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

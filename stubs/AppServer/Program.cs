@@ -12,15 +12,15 @@ namespace AppServer
     {
         public static void Main(string[] args)
         {
-            ServiceHost host = Host(int.Parse(args[0]));
+            ServiceHost host = Host(int.Parse(args[0]), typeof(ProgramService));
             Console.WriteLine("Application server listening on " + host.Description.Endpoints[0].Address.Uri + "; Enter stops it.");
             Console.ReadLine();
             host.Close();
         }
 
-        public static ServiceHost Host(int port)
+        public static ServiceHost Host(int port, Type service)
         {
-            ServiceHost host = new ServiceHost(typeof(ProgramService), new Uri("net.tcp://localhost:" + port + "/"));
+            ServiceHost host = new ServiceHost(service, new Uri("net.tcp://localhost:" + port + "/"));
             ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IProgramService), new NetTcpBinding(SecurityMode.None), "IProgramService");
             KnownTypesBehavior.Apply(endpoint);
             host.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;

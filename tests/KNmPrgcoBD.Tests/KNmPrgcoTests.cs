@@ -1,9 +1,12 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using AppServer;
+using KNmPrgcoBD.ServiceReference;
 using Xunit;
 
 namespace KNmPrgcoBD.Tests
@@ -17,6 +20,7 @@ namespace KNmPrgcoBD.Tests
         private readonly int port;
         private readonly string provider;
         private ServiceHost host;
+        private Type service = typeof(ProgramService);
         private readonly KNmPrgco client = new KNmPrgco();
 
         public KNmPrgcoTests()
@@ -26,7 +30,7 @@ namespace KNmPrgcoBD.Tests
             port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             provider = "Empleados" + port;
-            host = Program.Host(port);
+            host = Program.Host(port, service);
             client.Set_Appserver("localhost", port.ToString());
             object dataOut;
             string error;
@@ -49,7 +53,15 @@ namespace KNmPrgcoBD.Tests
         private void DropLink()
         {
             host.Abort();
-            host = Program.Host(port);
+            host = Program.Host(port, service);
+        }
+
+        /// <summary>Opens a new channel, as the client does, whose calls time out after a second.</summary>
+        private void ConnectWithShortTimeout()
+        {
+            client.Set_Appserver("localhost", port.ToString());
+            IContextChannel channel = (IContextChannel)typeof(KNmPrgco).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            channel.OperationTimeout = TimeSpan.FromSeconds(1);
         }
 
         [Fact]
@@ -156,12 +168,33 @@ namespace KNmPrgcoBD.Tests
             Assert.Equal(new object[] { "a" }, client.AS_GetRecords(provider, -1, out recsOut, 0, "", ref parameters, ref ownerData));
             Assert.Equal(logins + 1, ProgramService.Logins);
 
+            // Mono reports a dropped link as a timeout, after which a statement is not sent again.
             DropLink();
             object dataOut;
             string error;
+            Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+            Assert.Equal(logins + 2, ProgramService.Logins);
             Assert.Equal(0, client.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal(new object[] { "SELECT 1", "ana", null }, dataOut);
-            Assert.Equal(logins + 2, ProgramService.Logins);
+        }
+
+        [Fact]
+        public void AfterTimeout_ApplyUpdatesAndSQL_ReportInactivityWithoutRepeating()
+        {
+            service = typeof(SlowProgramService);
+            DropLink();
+            ConnectWithShortTimeout();
+            int errorCount;
+            int recsOut;
+            object parameters = null;
+            object ownerData = null;
+            object dataOut;
+            string error;
+
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => client.AS_ApplyUpdates(provider, new object[] { "a" }, 0, out errorCount, ref ownerData)).Message);
+            Assert.Equal(new object[] { "a" }, client.AS_GetRecords(provider, -1, out recsOut, 0, "", ref parameters, ref ownerData));
+            ConnectWithShortTimeout();
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error)).Message);
         }
 
         [Fact]
@@ -198,6 +231,24 @@ namespace KNmPrgcoBD.Tests
             Assert.Equal(new object[] { 1, "" }, client.AS_DataRequest(provider, DBNull.Value));
             client.Generic(DBNull.Value, out dataOut);
             Assert.Equal(new object[] { "", "ana", null, null }, dataOut);
+        }
+    }
+
+    /// <summary>Does what the stand-in does with updates and SQL, then answers after the client's timeout.</summary>
+    public class SlowProgramService : ProgramService, IProgramService
+    {
+        object IProgramService.AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            object result = AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+            Thread.Sleep(2000);
+            return result;
+        }
+
+        int IProgramService.EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        {
+            int result = EjecutarSQL(pDataIN, out pDataOUT, out pStError);
+            Thread.Sleep(2000);
+            return result;
         }
     }
 }

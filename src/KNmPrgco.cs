@@ -305,13 +305,17 @@ namespace KNmPrgcoBD
 
         /// <summary>
         /// The values are stored before the channel is built so that InicializaServer can rebuild
-        /// the same connection after a failure. Each call replaces the channel without closing the
-        /// previous one.
+        /// the same connection after a failure. Each call aborts the previous channel before
+        /// replacing it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             ServiceWrapper<IProgramService> wrap1 = new ServiceWrapper<IProgramService>(valueA, valueB);
             com = wrap1.Channel;
         }
@@ -338,18 +342,17 @@ namespace KNmPrgcoBD
             }
             catch (CommunicationException ex)
             {
-                // Link failures are not thrown. They return 0 with the message in p_txtError and
-                // p_data_out set to 0. When called from InicializaServer, this return value passes
-                // the check there, which only rejects 1.
+                // Link failures are not thrown. They return 1, the failure that InicializaServer
+                // rejects, with the message in p_txtError and p_data_out set to 0.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

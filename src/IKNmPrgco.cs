@@ -11,7 +11,7 @@ namespace KNmPrgcoBD
     Guid("DE4C67D7-808B-4800-9E7F-77D44D80A060")]
     public interface IKNmPrgco
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -20,8 +20,8 @@ namespace KNmPrgcoBD
         private string g_Txterror;
 
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public KNmPrgco()
         {
@@ -290,7 +290,7 @@ namespace KNmPrgcoBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A login result of 1 is treated as failure here, and the server's error text becomes
             // the COM error. Any other value counts as success.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -308,15 +308,15 @@ namespace KNmPrgcoBD
         /// the same connection after a failure. Each call aborts the previous channel before
         /// replacing it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            ServiceWrapper<IProgramService> wrap1 = new ServiceWrapper<IProgramService>(valueA, valueB);
+            ServiceWrapper<IProgramService> wrap1 = new ServiceWrapper<IProgramService>(host, port);
             com = wrap1.Channel;
         }
 

@@ -9,17 +9,17 @@ using System.Xml;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens the session channel to the application server: valueA is the server's host and valueB
-    /// its port. The channel comes from a WCF channel factory, so it is also an IClientChannel.
+    /// Opens the session channel to the application server at host and port. The channel
+    /// comes from a WCF channel factory, so it is also an IClientChannel.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name));
             KnownTypesBehavior.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
         }

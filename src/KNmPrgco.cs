@@ -316,8 +316,7 @@ namespace KNmPrgcoBD
             {
                 ((IClientChannel)com).Abort();
             }
-            ServiceWrapper<IProgramService> wrap1 = new ServiceWrapper<IProgramService>(host, port);
-            com = wrap1.Channel;
+            com = new ServiceWrapper<IProgramService>(host, port).Channel;
         }
 
         /// <summary>
@@ -483,8 +482,7 @@ namespace KNmPrgcoBD
             try
             {
                 object[] vDATOSIN = (object[])pDataIN;
-                int vRetorno = com.GenerarRMT(vDATOSIN);
-                return vRetorno;
+                return com.GenerarRMT(vDATOSIN);
             }
             catch (FaultException ex)
             {
